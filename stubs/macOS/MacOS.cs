@@ -132,9 +132,7 @@ namespace Foundation
 
         protected bool IsDirectBinding { get; set; }
 
-        /// <summary>
-        /// Points at a native objc_super {receiver, class where lookup starts}.
-        /// </summary>
+        // A native objc_super: the receiver, and the class where method lookup starts.
         protected NativeHandle SuperHandle
         {
             get
@@ -154,7 +152,7 @@ namespace Foundation
         {
             if (handle == 0)
             {
-                throw new InvalidOperationException("Could not initialize an instance of " + GetType() + ": " + initSelector + " returned nil.");
+                throw new InvalidOperationException(initSelector + " returned nil for " + GetType());
             }
 
             Handle = handle;
@@ -163,22 +161,12 @@ namespace Foundation
 
     public class NSUuid : NSObject
     {
-        public NSUuid(Guid uuid) : this(uuid.ToString())
+        public NSUuid(Guid uuid) : base(NSObjectFlag.Empty)
         {
-        }
-
-        public NSUuid(string uuid) : base(NSObjectFlag.Empty)
-        {
-            var text = Marshal.StringToCoTaskMemUTF8(uuid);
-            try
-            {
-                var nsString = LibObjC.objc_msgSend(Class.GetHandle("NSString"), Selector.GetHandle("stringWithUTF8String:"), text);
-                InitializeHandle(LibObjC.objc_msgSend(Handle, Selector.GetHandle("initWithUUIDString:"), nsString), "initWithUUIDString:");
-            }
-            finally
-            {
-                Marshal.FreeCoTaskMem(text);
-            }
+            var text = Marshal.StringToCoTaskMemUTF8(uuid.ToString());
+            var nsString = LibObjC.objc_msgSend(Class.GetHandle("NSString"), Selector.GetHandle("stringWithUTF8String:"), text);
+            Marshal.FreeCoTaskMem(text);
+            InitializeHandle(LibObjC.objc_msgSend(Handle, Selector.GetHandle("initWithUUIDString:"), nsString), "initWithUUIDString:");
         }
 
         public override NativeHandle ClassHandle => Class.GetHandle("NSUUID");

@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public class ConnectionDocument
+    {
+        public string ConnectionSubType { get; set; }
+    }
+}

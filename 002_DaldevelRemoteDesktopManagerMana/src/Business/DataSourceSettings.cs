@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    public class DataSourceSettings
+    {
+        public bool EnableSynchronizationByNonAdministrators { get; set; }
+    }
+}

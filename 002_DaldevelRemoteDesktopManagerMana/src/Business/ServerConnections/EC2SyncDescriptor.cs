@@ -1,0 +1,7 @@
+namespace Daldevel.RemoteDesktopManager.Business.ServerConnections
+{
+    public class EC2SyncDescriptor : SyncTypeDescriptor
+    {
+        public override SyncConnectionType ConnectionType => SyncConnectionType.EC2;
+    }
+}
