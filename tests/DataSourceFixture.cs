@@ -9,9 +9,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>
-/// An emptied test database (RDM_TEST_CONNECTION) opened as the program opens it, and the console.
-/// </summary>
+// An emptied test database (RDM_TEST_CONNECTION), opened as the program opens it, and the console.
 internal static class DataSourceFixture
 {
     public static readonly string ConnectionString = Environment.GetEnvironmentVariable("RDM_TEST_CONNECTION") ?? "Server=localhost;User ID=rdm;Password=rdm;Database=rdm_test";
@@ -44,16 +42,22 @@ internal static class DataSourceFixture
         return connection;
     }
 
-    /// <summary>
-    /// What the program prints while the action runs and until the condition holds (10 s at most).
-    /// </summary>
+    // What the program prints while the action runs and until it meets the condition (10 s at most).
     public static string Console(Action action, Func<string, bool> until, string input = "")
     {
         var output = new StringWriter();
-        System.Console.SetOut(TextWriter.Synchronized(output));
+        var console = TextWriter.Synchronized(output);
+        System.Console.SetOut(console);
         System.Console.SetIn(new StringReader(input));
+        Func<string> text = () =>
+        {
+            lock (console)
+            {
+                return output.ToString();
+            }
+        };
         action();
-        SpinWait.SpinUntil(() => until(output.ToString()), 10000);
-        return output.ToString();
+        SpinWait.SpinUntil(() => until(text()), 10000);
+        return text();
     }
 }

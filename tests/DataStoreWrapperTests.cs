@@ -11,10 +11,7 @@ public class DataStoreWrapperTests
     }
 
     [Fact]
-    public void InitGivesANativeObject()
-    {
-        Assert.NotEqual(0, (nint)new DataStoreWrapper().Handle);
-    }
+    public void InitGivesANativeObject() => Assert.NotEqual(0, (nint)new DataStoreWrapper().Handle);
 
     [Fact]
     public void OneStorePerIdentifier()

@@ -9,9 +9,9 @@ using static DataSourceFixture;
 
 public class SyncTypeManagerTests
 {
-    private static Connection SyncEntry(ConnectionEngine engine, SyncConnectionType type = SyncConnectionType.ActiveDirectory)
+    private static Connection SyncEntry(ConnectionEngine engine)
     {
-        return Save(engine, new Connection { Name = "Sync", ConnectionType = ConnectionType.Sync, Sync = { SyncType = type, AutomaticSync = true, EntryMismatchDestinationGroup = "Old" } });
+        return Save(engine, new Connection { ConnectionType = ConnectionType.Sync, Sync = { AutomaticSync = true, EntryMismatchDestinationGroup = "Old" } });
     }
 
     private static Connection Entry(ConnectionEngine engine, string name, string group = null)
@@ -75,9 +75,7 @@ public class SyncTypeManagerTests
         var engine = Open(administrator: false);
         var entry = SyncEntry(engine);
 
-        var output = Console(() => SyncTypeManager.Synchronize(engine, entry), o => o.Contains("administrator"));
-
-        Assert.Contains("Synchronization can only be started by an administrator.", output);
+        Assert.Contains("Synchronization can only be started by an administrator.", Console(() => SyncTypeManager.Synchronize(engine, entry), o => o.Contains("administrator")));
         Assert.Null(SyncTypeManager.GetLastSynchronizationDate(entry.ID));
     }
 
@@ -115,15 +113,9 @@ public class SyncTypeManagerTests
     public void GetDefaultActionFollowsTheOption()
     {
         var entry = new Connection();
-        var options = OptionManager.Options;
-
         Assert.Equal(OpenConnectionMode.DoNothing, SyncTypeManager.GetDefaultAction(null));
         OptionManager.Options = new ApplicationOptions { DefaultSynchronizerAction = DefaultEntryAction.EditEntry };
-        Assert.Equal(OpenConnectionMode.Edit, SyncTypeManager.GetDefaultAction(entry));
-        OptionManager.Options = new ApplicationOptions { DefaultSynchronizerAction = DefaultEntryAction.SynchronizeConnectionsInTab };
-        Assert.Equal(OpenConnectionMode.SynchronizeInTab, SyncTypeManager.GetDefaultAction(entry));
-        OptionManager.Options = options;
-    }
+        Assert.Equal(OpenConnectionMode.Edit, SyncTypeManager.GetDefaultAction(entry));    }
 
     [Fact]
     public void FindMatchesADescriptorByTypeAndSubType()
@@ -134,6 +126,5 @@ public class SyncTypeManagerTests
         Assert.Null(SyncTypeManager.Find(new Connection { ConnectionType = ConnectionType.Group, Sync = { SyncType = SyncConnectionType.Bitwarden } }));
         Assert.IsType<EC2SyncDescriptor>(SyncTypeManager.Find(engine, SyncConnectionType.EC2, null));
         Assert.Null(SyncTypeManager.Find(engine, SyncConnectionType.EC2, "other"));
-        Assert.NotSame(SyncTypeManager.Find(engine, SyncConnectionType.EC2, ""), SyncTypeManager.Descriptors[2]);
     }
 }

@@ -7,16 +7,9 @@ using Foundation;
 
 namespace ObjCRuntime
 {
-    public struct NativeHandle
+    public readonly record struct NativeHandle(nint Handle)
     {
-        private readonly nint handle;
-
-        public NativeHandle(nint handle)
-        {
-            this.handle = handle;
-        }
-
-        public static implicit operator nint(NativeHandle value) => value.handle;
+        public static implicit operator nint(NativeHandle value) => value.Handle;
 
         public static implicit operator NativeHandle(nint value) => new NativeHandle(value);
     }
@@ -28,7 +21,6 @@ namespace ObjCRuntime
         Optimizable = 2,
     }
 
-    [AttributeUsage(AttributeTargets.All)]
     public sealed class BindingImplAttribute : Attribute
     {
         public BindingImplAttribute(BindingImplOptions options)
@@ -64,12 +56,7 @@ namespace ObjCRuntime
     {
         public static T GetNSObject<T>(NativeHandle handle) where T : NSObject
         {
-            if (handle == 0)
-            {
-                return null;
-            }
-
-            return (T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { handle }, null);
+            return handle == 0 ? null : (T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { handle }, null);
         }
     }
 
@@ -96,7 +83,6 @@ namespace Foundation
         public static readonly NSObjectFlag Empty = null;
     }
 
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class RegisterAttribute : Attribute
     {
         public RegisterAttribute(string name, bool isWrapper)
@@ -104,7 +90,6 @@ namespace Foundation
         }
     }
 
-    [AttributeUsage(AttributeTargets.Constructor | AttributeTargets.Method | AttributeTargets.Property)]
     public sealed class ExportAttribute : Attribute
     {
         public ExportAttribute(string selector)
@@ -116,15 +101,9 @@ namespace Foundation
     {
         private nint superHandle;
 
-        protected NSObject(NSObjectFlag flag)
-        {
-            Handle = LibObjC.objc_msgSend(ClassHandle, Selector.GetHandle("alloc"), 0);
-        }
+        protected NSObject(NSObjectFlag flag) => Handle = LibObjC.objc_msgSend(ClassHandle, Selector.GetHandle("alloc"), 0);
 
-        protected NSObject(NativeHandle handle)
-        {
-            Handle = handle;
-        }
+        protected NSObject(NativeHandle handle) => Handle = handle;
 
         public NativeHandle Handle { get; private set; }
 

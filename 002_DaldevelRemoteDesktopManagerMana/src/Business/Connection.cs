@@ -106,9 +106,6 @@ namespace Daldevel.RemoteDesktopManager.Business
             return clone;
         }
 
-        /// <summary>
-        /// The name with the entry's group path, as the log shows it.
-        /// </summary>
         public string GetNameExpanded(ConnectionEngine engine)
         {
             if (ConnectionType == ConnectionType.Group)

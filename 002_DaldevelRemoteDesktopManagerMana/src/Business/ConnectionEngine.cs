@@ -33,9 +33,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SecurityRole Role => new SecurityRole(this);
 
-        public List<Connection> FindSubConnections(Connection parent)
-        {
-            return Connections.Where(c => c.ParentID == parent.ID).ToList();
-        }
+        public List<Connection> FindSubConnections(Connection parent) => Connections.Where(c => c.ParentID == parent.ID).ToList();
     }
 }

@@ -15,6 +15,14 @@ namespace Daldevel.RemoteDesktopManager.Business
         EC2,
     }
 
+    public enum SyncEntryMismatchAction
+    {
+        DoNothing,
+        Delete,
+        Move,
+        Expire,
+    }
+
     public enum OpenConnectionMode
     {
         DoNothing,

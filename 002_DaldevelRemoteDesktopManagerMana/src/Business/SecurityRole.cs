@@ -4,10 +4,7 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         private readonly ConnectionEngine engine;
 
-        public SecurityRole(ConnectionEngine engine)
-        {
-            this.engine = engine;
-        }
+        public SecurityRole(ConnectionEngine engine) => this.engine = engine;
 
         /// <summary>
         /// Administrators may run any entry; other users only those in their own vault.

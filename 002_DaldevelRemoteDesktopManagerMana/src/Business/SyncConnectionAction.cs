@@ -2,9 +2,6 @@ using System;
 
 namespace Daldevel.RemoteDesktopManager.Business
 {
-    /// <summary>
-    /// What one sync entry's run found to change.
-    /// </summary>
     public class SyncConnectionAction
     {
         public Connection Source { get; set; }

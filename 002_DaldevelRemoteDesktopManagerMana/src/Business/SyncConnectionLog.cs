@@ -9,9 +9,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string Message => string.Join(Environment.NewLine, messages);
 
-        public void AddMessage(string message)
-        {
-            messages.Add(message);
-        }
+        public void AddMessage(string message) => messages.Add(message);
     }
 }

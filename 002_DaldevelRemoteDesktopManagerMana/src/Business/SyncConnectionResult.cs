@@ -23,9 +23,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public SyncConnectionAction[] Actions => actions.ToArray();
 
-        public void AddAction(SyncConnectionAction action)
-        {
-            actions.Add(action);
-        }
+        public void AddAction(SyncConnectionAction action) => actions.Add(action);
     }
 }

@@ -10,8 +10,16 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool IsSilent { get; set; }
 
+        public string DestinationGroup { get; set; }
+
+        public SyncEntryMismatchAction EntryMismatchAction { get; set; }
+
         public string EntryMismatchDestinationGroup { get; set; }
 
         public string EntryMismatchExpirationMessage { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Region { get; set; }
     }
 }

@@ -17,9 +17,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
             engine.DataSource.SaveConnection(engine, connection);
         }
 
-        public static void DeleteConnection(ConnectionEngine engine, Connection connection)
-        {
-            engine.DataSource.DeleteConnection(connection);
-        }
+        public static void DeleteConnection(ConnectionEngine engine, Connection connection) => engine.DataSource.DeleteConnection(connection);
     }
 }

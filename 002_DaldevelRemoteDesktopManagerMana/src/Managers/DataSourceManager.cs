@@ -7,9 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// <summary>
         /// The one kind of data source, on MariaDB, is an enterprise data source.
         /// </summary>
-        public static bool IsEnterpriseDataSource(ConnectionEngine engine)
-        {
-            return engine?.DataSource != null;
-        }
+        public static bool IsEnterpriseDataSource(ConnectionEngine engine) => engine?.DataSource != null;
     }
 }

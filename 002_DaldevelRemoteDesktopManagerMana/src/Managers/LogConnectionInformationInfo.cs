@@ -2,22 +2,5 @@ using Daldevel.RemoteDesktopManager.Business;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
-    public class LogConnectionInformationInfo
-    {
-        public LogConnectionInformationInfo(Connection connection, string dataSourceID, string repositoryID, string message)
-        {
-            Connection = connection;
-            DataSourceID = dataSourceID;
-            RepositoryID = repositoryID;
-            Message = message;
-        }
-
-        public Connection Connection { get; }
-
-        public string DataSourceID { get; }
-
-        public string RepositoryID { get; }
-
-        public string Message { get; }
-    }
+    public record LogConnectionInformationInfo(Connection Connection, string DataSourceID, string RepositoryID, string Message);
 }

@@ -6,22 +6,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class LogManager
     {
-        public static string LogFileName { get; set; } = Path.Combine(Path.GetTempPath(), "RemoteDesktopManager.log");
+        private static readonly string LogFileName = Path.Combine(Path.GetTempPath(), "RemoteDesktopManager.log");
 
-        public static void LogConnectionInformation(ConnectionEngine engine, LogConnectionInformationInfo info)
-        {
-            engine.DataSource.Log(info);
-        }
+        public static void LogConnectionInformation(ConnectionEngine engine, LogConnectionInformationInfo info) => engine.DataSource.Log(info);
 
-        public static void LogSilentError(Exception e)
-        {
-            Write("ERROR", e);
-        }
+        public static void LogSilentError(Exception e) => Write("ERROR", e);
 
-        public static void LogDebug(Exception e)
-        {
-            Write("DEBUG", e);
-        }
+        public static void LogDebug(Exception e) => Write("DEBUG", e);
 
         private static void Write(string level, Exception e)
         {

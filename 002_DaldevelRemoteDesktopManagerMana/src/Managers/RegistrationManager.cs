@@ -6,9 +6,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
     public static class RegistrationManager
     {
-        public static void ShowFeatureNotSupported(ConnectionEngine engine)
-        {
-            UIService.ShowErrorMessage(MsgResources.FeatureNotSupported);
-        }
+        public static void ShowFeatureNotSupported(ConnectionEngine engine) => UIService.ShowErrorMessage(MsgResources.FeatureNotSupported);
     }
 }

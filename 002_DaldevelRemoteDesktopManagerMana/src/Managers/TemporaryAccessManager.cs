@@ -9,10 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
     {
         private static HashSet<string> grants = new HashSet<string>();
 
-        public static void RefreshCache(ConnectionEngine engine)
-        {
-            grants = engine.DataSource.LoadTemporaryAccess();
-        }
+        public static void RefreshCache(ConnectionEngine engine) => grants = engine.DataSource.LoadTemporaryAccess();
 
         /// <summary>
         /// Granted when the user holds an unexpired grant of that right on the entry; with

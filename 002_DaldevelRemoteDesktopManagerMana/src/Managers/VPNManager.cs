@@ -5,7 +5,8 @@ using Daldevel.RemoteDesktopManager.Business;
 namespace Daldevel.RemoteDesktopManager.Managers
 {
     /// <summary>
-    /// Opens and closes an entry's VPN by its name through the system's VPN control (scutil --nc).
+    /// Opens and closes an entry's VPN by its name through the system's VPN control (scutil --nc);
+    /// it closes only a VPN that it opened, unless forced.
     /// </summary>
     public static class VPNManager
     {
@@ -13,28 +14,16 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static void OpenVPN(ConnectionEngine engine, Connection connection)
         {
-            if (Run("start", connection.VPN.VPNName))
-            {
-                opened.Add(connection.VPN.VPNName);
-            }
+            Process.Start("scutil", new[] { "--nc", "start", connection.VPN.VPNName }).WaitForExit();
+            opened.Add(connection.VPN.VPNName);
         }
 
-        /// <summary>
-        /// Closes only a VPN that OpenVPN opened, unless forced.
-        /// </summary>
         public static void CloseVPN(ConnectionEngine engine, Connection connection, bool force)
         {
-            if ((opened.Remove(connection.VPN.VPNName) || force) && !Run("stop", connection.VPN.VPNName))
+            if (opened.Remove(connection.VPN.VPNName) || force)
             {
-                opened.Add(connection.VPN.VPNName);
+                Process.Start("scutil", new[] { "--nc", "stop", connection.VPN.VPNName }).WaitForExit();
             }
-        }
-
-        private static bool Run(string verb, string name)
-        {
-            using var process = Process.Start("scutil", new[] { "--nc", verb, name });
-            process.WaitForExit();
-            return process.ExitCode == 0;
         }
     }
 }

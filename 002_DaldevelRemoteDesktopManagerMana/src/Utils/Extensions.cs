@@ -2,14 +2,8 @@ namespace Daldevel.Utils
 {
     public static class Extensions
     {
-        public static T[] ToSingleArray<T>(this T value)
-        {
-            return new[] { value };
-        }
+        public static T[] ToSingleArray<T>(this T value) => new[] { value };
 
-        public static string NullToEmpty(this string value)
-        {
-            return value ?? string.Empty;
-        }
+        public static string NullToEmpty(this string value) => value ?? string.Empty;
     }
 }

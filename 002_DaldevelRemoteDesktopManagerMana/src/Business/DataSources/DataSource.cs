@@ -20,13 +20,12 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public const string GlobalVaultID = "global";
 
         private const string Schema = @"
-CREATE TABLE IF NOT EXISTS Connections (ID VARCHAR(36) PRIMARY KEY, RepositoryID VARCHAR(255) NOT NULL, Data LONGTEXT NOT NULL);
-CREATE TABLE IF NOT EXISTS Users (Name VARCHAR(255) PRIMARY KEY, IsAdministrator BOOL NOT NULL DEFAULT 0);
-CREATE TABLE IF NOT EXISTS DataSourceSettings (EnableSynchronizationByNonAdministrators BOOL NOT NULL);
-CREATE TABLE IF NOT EXISTS TemporaryAccess (ConnectionID VARCHAR(36) NOT NULL, UserName VARCHAR(255) NOT NULL,
-    SecurityRight VARCHAR(50) NOT NULL, ExpirationDate DATETIME NOT NULL);
-CREATE TABLE IF NOT EXISTS ConnectionLog (ConnectionID VARCHAR(36) NOT NULL, DataSourceID VARCHAR(36) NOT NULL,
-    RepositoryID VARCHAR(255), UserName VARCHAR(255), Message TEXT, LogDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP);";
+CREATE TABLE IF NOT EXISTS Connections (ID VARCHAR(36) PRIMARY KEY, RepositoryID VARCHAR(255) NOT NULL, Data LONGTEXT);
+CREATE TABLE IF NOT EXISTS Users (Name VARCHAR(255) PRIMARY KEY, IsAdministrator BOOL NOT NULL);
+CREATE TABLE IF NOT EXISTS DataSourceSettings (EnableSynchronizationByNonAdministrators BOOL);
+CREATE TABLE IF NOT EXISTS TemporaryAccess (ConnectionID VARCHAR(36), UserName VARCHAR(255), SecurityRight VARCHAR(50), ExpirationDate DATETIME);
+CREATE TABLE IF NOT EXISTS ConnectionLog (ConnectionID VARCHAR(36), DataSourceID VARCHAR(36), RepositoryID VARCHAR(255),
+    UserName VARCHAR(255), Message TEXT, LogDate DATETIME DEFAULT CURRENT_TIMESTAMP);";
 
         private readonly string connectionString;
         private readonly ThreadLocal<MySqlTransaction> batch = new ThreadLocal<MySqlTransaction>();
@@ -105,10 +104,7 @@ CREATE TABLE IF NOT EXISTS ConnectionLog (ConnectionID VARCHAR(36) NOT NULL, Dat
             }
         }
 
-        public void DeleteConnection(Connection connection)
-        {
-            Execute("DELETE FROM Connections WHERE ID = @p0", connection.ID.ToString());
-        }
+        public void DeleteConnection(Connection connection) => Execute("DELETE FROM Connections WHERE ID = @p0", connection.ID.ToString());
 
         // The login user's unexpired grants, as "connection ID/right".
         public HashSet<string> LoadTemporaryAccess()
@@ -138,43 +134,26 @@ CREATE TABLE IF NOT EXISTS ConnectionLog (ConnectionID VARCHAR(36) NOT NULL, Dat
             batch.Value = null;
         }
 
-        private void Execute(string sql, params object[] values)
-        {
-            Query(sql, r => 0, values);
-        }
+        private void Execute(string sql, params object[] values) => Query(sql, r => 0, values);
 
         private T[] Query<T>(string sql, Func<MySqlDataReader, T> read, params object[] values)
         {
-            var connection = batch.Value?.Connection ?? new MySqlConnection(connectionString);
-            try
+            using var connection = batch.Value == null ? new MySqlConnection(connectionString) : null;
+            connection?.Open();
+            using var command = new MySqlCommand(sql, connection ?? batch.Value.Connection, batch.Value);
+            for (var index = 0; index < values.Length; index++)
             {
-                if (batch.Value == null)
-                {
-                    connection.Open();
-                }
-
-                using var command = new MySqlCommand(sql, connection, batch.Value);
-                for (var index = 0; index < values.Length; index++)
-                {
-                    command.Parameters.AddWithValue("@p" + index, values[index]);
-                }
-
-                using var reader = command.ExecuteReader();
-                var rows = new List<T>();
-                while (reader.Read())
-                {
-                    rows.Add(read(reader));
-                }
-
-                return rows.ToArray();
+                command.Parameters.AddWithValue("@p" + index, values[index]);
             }
-            finally
+
+            using var reader = command.ExecuteReader();
+            var rows = new List<T>();
+            while (reader.Read())
             {
-                if (batch.Value == null)
-                {
-                    connection.Dispose();
-                }
+                rows.Add(read(reader));
             }
+
+            return rows.ToArray();
         }
     }
 }

@@ -8,15 +8,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel.Services
     /// </summary>
     public static class UIService
     {
-        public static void ShowMessage(string message)
-        {
-            UIManager.ShowMessage(message);
-        }
+        public static void ShowMessage(string message) => UIManager.ShowMessage(message);
 
-        public static void ShowErrorMessage(string message)
-        {
-            Console.WriteLine("Error: " + message);
-        }
+        public static void ShowErrorMessage(string message) => Console.WriteLine("Error: " + message);
 
         public static bool ShowConfirmationMessage(string message)
         {
@@ -24,15 +18,9 @@ namespace Daldevel.RemoteDesktopManager.Kernel.Services
             return Console.ReadLine()?.Trim().StartsWith("y", StringComparison.OrdinalIgnoreCase) == true;
         }
 
-        public static void ShowSyncResult(string message)
-        {
-            Console.WriteLine(message);
-        }
+        public static void ShowSyncResult(string message) => Console.WriteLine(message);
 
-        public static void ShowBackgroundWaitProgress(int index, int count, string message)
-        {
-            Console.WriteLine($"{message} {index}/{count}");
-        }
+        public static void ShowBackgroundWaitProgress(int index, int count, string message) => Console.WriteLine($"{message} {index}/{count}");
 
         /// <summary>
         /// Runs the action behind the message; an error it throws is shown to the user.
@@ -55,9 +43,6 @@ namespace Daldevel.RemoteDesktopManager.Kernel.Services
         {
         }
 
-        public static void ExitApplication()
-        {
-            Environment.Exit(0);
-        }
+        public static void ExitApplication() => Environment.Exit(0);
     }
 }
