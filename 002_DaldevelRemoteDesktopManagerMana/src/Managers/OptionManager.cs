@@ -13,13 +13,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static ApplicationOptions Load(string fileName)
         {
-            if (!File.Exists(fileName))
-            {
-                return new ApplicationOptions();
-            }
-
-            using var stream = File.OpenRead(fileName);
-            return (ApplicationOptions)new XmlSerializer(typeof(ApplicationOptions)).Deserialize(stream);
+            using var stream = File.Exists(fileName) ? File.OpenRead(fileName) : null;
+            return stream == null ? new ApplicationOptions() : (ApplicationOptions)new XmlSerializer(typeof(ApplicationOptions)).Deserialize(stream);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         /// </summary>
         public static void Invoke(Action action, bool asynchronous, bool catchErrors, bool showErrors)
         {
-            Action run = () =>
+            void Run()
             {
                 lock (uiThread)
                 {
@@ -29,15 +29,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         }
                     }
                 }
-            };
+            }
 
             if (asynchronous)
             {
-                Task.Run(run);
+                Task.Run(Run);
             }
             else
             {
-                run();
+                Run();
             }
         }
     }

@@ -71,11 +71,13 @@ CREATE TABLE IF NOT EXISTS ConnectionLog (ConnectionID VARCHAR(36), DataSourceID
             };
         }
 
-        // The vault's entries, with the legacy children kept inside them.
+        // The vault's entries, with the legacy children kept inside them; the row gives the vault.
         public Connection[] LoadConnections(string repositoryId)
         {
             var connections = Query("SELECT Data FROM Connections WHERE RepositoryID = @p0", r => Connection.FromXml(r.GetString(0)), repositoryId);
-            return connections.Concat(connections.SelectMany(c => c.ChildrenLegacy)).ToArray();
+            var all = connections.Concat(connections.SelectMany(c => c.ChildrenLegacy)).ToArray();
+            Array.ForEach(all, c => c.RepositoryID = repositoryId);
+            return all;
         }
 
         public Connection LoadConnection(Guid id)

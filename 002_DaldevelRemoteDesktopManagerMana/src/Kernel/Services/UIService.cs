@@ -3,9 +3,6 @@ using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Kernel.Services
 {
-    /// <summary>
-    /// The app's dialogs, on the console.
-    /// </summary>
     public static class UIService
     {
         public static void ShowMessage(string message) => UIManager.ShowMessage(message);
