@@ -11,7 +11,7 @@ public class SyncTypeManagerTests
 {
     private static Connection SyncEntry(ConnectionEngine engine)
     {
-        return Save(engine, new Connection { ConnectionType = ConnectionType.Sync, Sync = { AutomaticSync = true, EntryMismatchDestinationGroup = "Old" } });
+        return Save(engine, new Connection { ConnectionType = ConnectionType.Sync, Host = "localhost", UserName = "cn=sync,dc=example,dc=test", Password = "secret", Sync = { AutomaticSync = true, EntryMismatchDestinationGroup = "Old", Domain = "example.test" } });
     }
 
     private static Connection Entry(ConnectionEngine engine, string name, string group = null)
@@ -89,7 +89,7 @@ public class SyncTypeManagerTests
         Execute("INSERT INTO TemporaryAccess VALUES (@p0, @p1, 'Synchronize', NOW() + INTERVAL 1 HOUR)", entry.ID.ToString(), engine.DataSource.UserName);
         Console(() => SyncTypeManager.Synchronize(engine, entry), o => o.Contains("(y/n)"), input: "n\n");
         Assert.Null(SyncTypeManager.GetLastSynchronizationDate(entry.ID));
-        Console(() => SyncTypeManager.Synchronize(engine, entry), o => SyncTypeManager.GetLastSynchronizationDate(entry.ID) != null, input: "y\n");
+        Console(() => SyncTypeManager.Synchronize(engine, entry), o => o.Contains("Synchronizer added"), input: "y\n");
         Assert.NotNull(SyncTypeManager.GetLastSynchronizationDate(entry.ID));
     }
 
@@ -105,8 +105,11 @@ public class SyncTypeManagerTests
         Assert.Null(SyncTypeManager.GetLastSynchronizationDate(entry.ID));
 
         Execute("UPDATE Users SET Name = @p0", engine.DataSource.UserName);
-        SyncTypeManager.SynchronizeAll(engine);
-        Assert.True(SpinWait.SpinUntil(() => SyncTypeManager.GetLastSynchronizationDate(entry.ID) != null, 10000));
+        // Two runs at once, while the app's thread is busy, would both fetch before either writes.
+        ThreadManager.Invoke(() => { SyncTypeManager.SynchronizeAll(engine); SyncTypeManager.SynchronizeAll(engine); Thread.Sleep(2000); }, false, false, false);
+        Thread.Sleep(1000);
+        Assert.True(SpinWait.SpinUntil(() => SyncTypeManager.GetLastSynchronizationDate(entry.ID) != null && !SyncTypeManager.Running, 10000));
+        Assert.Single(engine.Connections, c => c.Name == "ws1");
     }
 
     [Fact]

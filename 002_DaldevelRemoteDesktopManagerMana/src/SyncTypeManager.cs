@@ -54,11 +54,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             foreach (var syncTypeDescriptor in descriptors)
             {
-                // The descriptor's subtype only has to contain the entry's subtype, with ordinal
-                // matching, so an empty subtype matches the first descriptor of that type. The
-                // Find overload below needs an exact match that ignores case.
+                // The same subtype, in any letter case, as the Find overload below.
                 if (syncTypeDescriptor.ConnectionType == connection.Sync.SyncType &&
-                    syncTypeDescriptor.SubType.NullToEmpty().Contains(connection.Document.ConnectionSubType.NullToEmpty(), StringComparison.Ordinal))
+                    syncTypeDescriptor.SubType.NullToEmpty().Equals(connection.Document.ConnectionSubType.NullToEmpty(), StringComparison.OrdinalIgnoreCase))
                 {
                     return syncTypeDescriptor;
                 }
@@ -274,9 +272,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                             connectionsToMove.CreationSource = string.Empty;
 
                             ConnectionManager.SaveConnection(engine, connectionsToMove);
-                            // The outer Format runs on text that already has its placeholders
-                            // filled, and only matters if that text still contains "{0}".
-                            var msg = string.Format(string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connectionsToMove.GetNameExpanded(engine), action.Source.Sync.EntryMismatchDestinationGroup), connectionsToMove.GetNameExpanded(engine));
+                            var msg = string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connectionsToMove.GetNameExpanded(engine), action.Source.Sync.EntryMismatchDestinationGroup);
 
                             LogManager.LogConnectionInformation(engine, new LogConnectionInformationInfo(action.Source, dataSource.IDString, action.Source.RepositoryID, msg));
                             log.AddMessage(msg);
@@ -472,10 +468,20 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 syncArray[index] = syncs[index].Clone(true, false);
             }
 
+            // One run at a time: the timer and Tick skip their run while another is going.
+            lock (descriptors)
+            {
+                if (Running)
+                {
+                    return;
+                }
+
+                Running = true;
+            }
+
             Task.Factory.StartNew(() =>
             {
                 bool validateTemporaryAccess = false;
-                Running = true;
                 try
                 {
                     foreach (var connection in syncArray)
