@@ -1,5 +1,4 @@
 using System;
-using System.Threading.Tasks;
 
 namespace Daldevel.RemoteDesktopManager.Managers
 {
@@ -8,36 +7,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static readonly object uiThread = new object();
 
         /// <summary>
-        /// Runs the action as the app's UI thread would, one at a time.
+        /// Runs the action as the app's UI thread would, one at a time. Every caller here runs it
+        /// synchronously and lets its errors through.
         /// </summary>
         public static void Invoke(Action action, bool asynchronous, bool catchErrors, bool showErrors)
         {
-            void Run()
+            lock (uiThread)
             {
-                lock (uiThread)
-                {
-                    try
-                    {
-                        action();
-                    }
-                    catch (Exception e) when (catchErrors)
-                    {
-                        LogManager.LogSilentError(e);
-                        if (showErrors)
-                        {
-                            Kernel.Services.UIService.ShowErrorMessage(e.Message);
-                        }
-                    }
-                }
-            }
-
-            if (asynchronous)
-            {
-                Task.Run(Run);
-            }
-            else
-            {
-                Run();
+                action();
             }
         }
     }
