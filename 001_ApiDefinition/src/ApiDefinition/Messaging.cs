@@ -17,21 +17,21 @@ namespace ApiDefinition
         internal const string LIBOBJC_DYLIB = "/usr/lib/libobjc.dylib";
         // NativeHandle
         [DllImport(LIBOBJC_DYLIB, EntryPoint = "objc_msgSend")]
-        public static extern nint IntPtr_objc_msgSend(nint receiever, nint selector);
+        public static extern nint IntPtr_objc_msgSend(nint receiver, nint selector);
 
         /// <summary>
         /// The Super variants start method lookup at the superclass, for instances whose native
         /// class is a managed subclass.
         /// </summary>
         [DllImport(LIBOBJC_DYLIB, EntryPoint = "objc_msgSendSuper")]
-        public static extern nint IntPtr_objc_msgSendSuper(nint receiever, nint selector);
+        public static extern nint IntPtr_objc_msgSendSuper(nint receiver, nint selector);
 
         // NativeHandle
         [DllImport(LIBOBJC_DYLIB, EntryPoint = "objc_msgSend")]
-        public static extern nint IntPtr_objc_msgSend_IntPtr(nint receiever, nint selector, nint arg1);
+        public static extern nint IntPtr_objc_msgSend_IntPtr(nint receiver, nint selector, nint arg1);
 
         [DllImport(LIBOBJC_DYLIB, EntryPoint = "objc_msgSendSuper")]
-        public static extern nint IntPtr_objc_msgSendSuper_IntPtr(nint receiever, nint selector, nint arg1);
+        public static extern nint IntPtr_objc_msgSendSuper_IntPtr(nint receiver, nint selector, nint arg1);
 
         // NativeHandle
         [DllImport(LIBOBJC_DYLIB, EntryPoint = "objc_msgSend")]
