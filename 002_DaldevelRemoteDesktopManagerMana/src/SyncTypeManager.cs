@@ -166,11 +166,11 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     foreach (var action in actions)
                     {
                         actionIndex++;
-                        string threadActionText = string.Empty;
+                        string actionIndexText = string.Empty;
 
                         if (actionCount > 1)
                         {
-                            threadActionText = string.Format(" [{0}/{1}] - ", actionIndex, actionCount);
+                            actionIndexText = string.Format(" [{0}/{1}] - ", actionIndex, actionCount);
                         }
 
                         //Add
@@ -180,7 +180,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         foreach (var newConnection in action.AddedItemIDConnections)
                         {
                             addedItemIdIndex++;
-                            UIService.ShowBackgroundWaitProgress(addedItemIdIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblAdding + "..." + threadActionText);
+                            UIService.ShowBackgroundWaitProgress(addedItemIdIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblAdding + "..." + actionIndexText);
 
                             ConnectionManager.SaveConnection(engine, newConnection, null);
 
@@ -196,7 +196,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         foreach (var deleteConnection in action.DeletedConnections)
                         {
                             deletedConnectionsIndex++;
-                            UIService.ShowBackgroundWaitProgress(deletedConnectionsIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Deleting + threadActionText);
+                            UIService.ShowBackgroundWaitProgress(deletedConnectionsIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Deleting + actionIndexText);
 
                             // An entry with no legacy parent is deleted along with its
                             // sub-connections; the sub-connections are looked up before the
@@ -224,22 +224,22 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         count = action.MovedConnections.Length;
                         var movedConnectionIndex = 0;
 
-                        foreach (var connectionsToMove in action.MovedConnections)
+                        foreach (var connectionToMove in action.MovedConnections)
                         {
                             movedConnectionIndex++;
-                            UIService.ShowBackgroundWaitProgress(movedConnectionIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Moving + threadActionText);
+                            UIService.ShowBackgroundWaitProgress(movedConnectionIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Moving + actionIndexText);
 
                             // Moved entries are detached from their parent first so they become
                             // standalone before their group is rewritten.
-                            if (connectionsToMove.IsSubConnection)
+                            if (connectionToMove.IsSubConnection)
                             {
-                                ActionManager.UnParentSubConnections(engine, connectionsToMove.ToSingleArray());
+                                ActionManager.UnParentSubConnections(engine, connectionToMove.ToSingleArray());
                             }
-                            else if (connectionsToMove.IsChildLegacy)
+                            else if (connectionToMove.IsChildLegacy)
                             {
-                                var parent = connectionsToMove.ParentLegacy;
-                                ActionManager.UnParentSubConnections(engine, connectionsToMove.ToSingleArray());
-                                parent.RemoveChildLegacy(connectionsToMove);
+                                var parent = connectionToMove.ParentLegacy;
+                                ActionManager.UnParentSubConnections(engine, connectionToMove.ToSingleArray());
+                                parent.RemoveChildLegacy(connectionToMove);
                                 ConnectionManager.SaveConnection(engine, parent);
                             }
 
@@ -247,13 +247,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                             // A group keeps its single path under the mismatch destination group,
                             // so "A\B" becomes "Dest\A\B".
-                            if (connectionsToMove.ConnectionType == ConnectionType.Group)
+                            if (connectionToMove.ConnectionType == ConnectionType.Group)
                             {
-                                newGroup = action.Source.Sync.EntryMismatchDestinationGroup + @"\" + connectionsToMove.Group;
+                                newGroup = action.Source.Sync.EntryMismatchDestinationGroup + @"\" + connectionToMove.Group;
                             }
                             else
                             {
-                                foreach (var group in connectionsToMove.Groups)
+                                foreach (var group in connectionToMove.Groups)
                                 {
                                     if (string.IsNullOrEmpty(newGroup))
                                     {
@@ -266,13 +266,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                                 }
                             }
 
-                            connectionsToMove.Group = newGroup;
+                            connectionToMove.Group = newGroup;
 
                             //Clear connection creation source so it does not flag as a sync connection
-                            connectionsToMove.CreationSource = string.Empty;
+                            connectionToMove.CreationSource = string.Empty;
 
-                            ConnectionManager.SaveConnection(engine, connectionsToMove);
-                            var msg = string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connectionsToMove.GetNameExpanded(engine), action.Source.Sync.EntryMismatchDestinationGroup);
+                            ConnectionManager.SaveConnection(engine, connectionToMove);
+                            var msg = string.Format(BusinessResources.LogMessage_SyncMovedConnectionXToY, connectionToMove.GetNameExpanded(engine), action.Source.Sync.EntryMismatchDestinationGroup);
 
                             LogManager.LogConnectionInformation(engine, new LogConnectionInformationInfo(action.Source, dataSource.IDString, action.Source.RepositoryID, msg));
                             log.AddMessage(msg);
@@ -285,7 +285,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         foreach (var expiredConnection in action.ExpiredConnections)
                         {
                             expiredConnectionsIndex++;
-                            UIService.ShowBackgroundWaitProgress(expiredConnectionsIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblExpiring + "..." + threadActionText);
+                            UIService.ShowBackgroundWaitProgress(expiredConnectionsIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblExpiring + "..." + actionIndexText);
 
                             //Clear connection creation source so it does not flag as a sync connection
                             expiredConnection.CreationSource = string.Empty;
@@ -318,7 +318,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         foreach (var connection in action.UpdatedConnections)
                         {
                             updatedConnectionsIndex++;
-                            UIService.ShowBackgroundWaitProgress(updatedConnectionsIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblUpdating + "..." + threadActionText);
+                            UIService.ShowBackgroundWaitProgress(updatedConnectionsIndex, count, UIResources.lblSynchronizer + " - " + UIResources.lblUpdating + "..." + actionIndexText);
                             ConnectionManager.SaveConnection(engine, connection);
                             var msg = string.Format(BusinessResources.LogMessage_SyncUpdatedConnectionX, connection.GetNameExpanded(engine));
                             LogManager.LogConnectionInformation(engine, new LogConnectionInformationInfo(action.Source, dataSource.IDString, action.Source.RepositoryID, msg));
@@ -327,24 +327,24 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         //Add
 
-                        Connection[] tempNewConnection = action.NewConnections.OrderByDescending(c => c.ConnectionType == ConnectionType.Group).ThenBy(c => c.ConnectionType).ToArray();
+                        Connection[] newConnections = action.NewConnections.OrderByDescending(c => c.ConnectionType == ConnectionType.Group).ThenBy(c => c.ConnectionType).ToArray();
                         
                         // Hub data sources save the whole set in one call with an indeterminate
                         // progress bar, so no per-entry log message is written for them.
                         if (engine.DataSource.IsHub || engine.DataSource.IsHubPersonal)
                         {
                             UIManager.ShowWaitProgress(UIResources.lblSynchronizer + " - " + MsgResources.Saving, WaitProgressMode.Indeterminate);
-                            dataSource.SaveConnections(engine, tempNewConnection);
+                            dataSource.SaveConnections(engine, newConnections);
                         }
                         else
                         {
-                            count = tempNewConnection.Length;
+                            count = newConnections.Length;
                             var newConnectionsIndex = 0;
 
-                            foreach (var c in tempNewConnection)
+                            foreach (var c in newConnections)
                             {
                                 newConnectionsIndex++;
-                                UIService.ShowBackgroundWaitProgress(newConnectionsIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Saving + threadActionText);
+                                UIService.ShowBackgroundWaitProgress(newConnectionsIndex, count, UIResources.lblSynchronizer + " - " + MsgResources.Saving + actionIndexText);
 
                                 //Skip groups that already exist
                                 if (c.ConnectionType == ConnectionType.Group && GroupConnectionTypeManager.IsDuplicate(engine, c, false, true))
@@ -452,7 +452,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            var syncs = SyncConnections(engine).ToArray();
+            var syncs = SyncConnections(engine);
 
             if (syncs.Length == 0)
             {
@@ -634,7 +634,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                 // The date is recorded before the sync, so a failed attempt still counts as the
                 // last synchronization.
-                SetLastSychronizationDate(connection);
+                SetLastSynchronizationDate(connection);
                 syncTypeDescriptor.Sync(result, connection);
             }
             finally
@@ -648,7 +648,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        private static void SetLastSychronizationDate(Connection connection)
+        private static void SetLastSynchronizationDate(Connection connection)
         {
             if (!lastSynchronizationDates.ContainsKey(connection.ID))
             {
